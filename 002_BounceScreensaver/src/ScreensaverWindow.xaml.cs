@@ -261,7 +261,7 @@ public partial class ScreensaverWindow : Window
                 SettingsHost.Visibility = Visibility.Collapsed;
                 e.Handled = true;
             }
-            else if (IsScreensaver || _mode == RunMode.Demo)
+            else if (IsScreensaver || _mode == RunMode.Windowed)
             {
                 Close();
             }
