@@ -26,15 +26,14 @@ public sealed class UiThreadDispatcher : IDispatcher, IDispatcherProvider
     public void RunFor(TimeSpan duration)
     {
         var end = DateTime.UtcNow + duration;
-        while (true)
+        while (DateTime.UtcNow < end)
         {
             Action? next = null;
             lock (_queue)
             {
-                var now = DateTime.UtcNow;
                 int index = -1;
                 for (int i = 0; i < _queue.Count; i++)
-                    if (_queue[i].Due <= now && (index < 0 || _queue[i].Due < _queue[index].Due))
+                    if (_queue[i].Due <= DateTime.UtcNow && (index < 0 || _queue[i].Due < _queue[index].Due))
                         index = i;
                 if (index >= 0)
                 {
@@ -44,8 +43,6 @@ public sealed class UiThreadDispatcher : IDispatcher, IDispatcherProvider
             }
             if (next is not null)
                 next();
-            else if (DateTime.UtcNow >= end)
-                return;
             else
                 Thread.Sleep(1);
         }
@@ -79,9 +76,9 @@ public sealed class UiThreadDispatcher : IDispatcher, IDispatcherProvider
             {
                 // A tick queued before Stop (or before a restart) is dropped.
                 if (!IsRunning || generation != _generation) return;
-                if (IsRepeating) Schedule(generation);
-                else IsRunning = false;
+                if (!IsRepeating) IsRunning = false;
                 Tick?.Invoke(this, EventArgs.Empty);
+                if (IsRunning && generation == _generation) Schedule(generation);
             });
     }
 }
