@@ -83,6 +83,7 @@ public sealed class AppTests : IDisposable
 
         Assert.False(Named<Grid>("SettingsHost").IsVisible);
         var guide = Assert.IsType<UserGuidePage>(_shell.CurrentPage);
+        Assert.Equal(UserGuide.Body, guide.FindByName<Label>("BodyLabel").Text);
 
         Click(guide, "Back");
         _dispatcher.RunFor(TimeSpan.FromMilliseconds(20));

@@ -44,6 +44,13 @@ public class EngineTests
         return balls.ToArray();
     }
 
+    private static void AssertInsideEllipse(BounceEngine engine) =>
+        Assert.All(engine.Balls, b =>
+        {
+            float dx = (b.X - engine.CenterX) / engine.RadiusX, dy = (b.Y - engine.CenterY) / engine.RadiusY;
+            Assert.True(dx * dx + dy * dy < 1f);
+        });
+
     [Fact]
     public void Restart_places_the_initial_balls_inside_the_ellipse()
     {
@@ -51,11 +58,7 @@ public class EngineTests
         engine.Restart();
 
         Assert.Equal(5, engine.BallCount);
-        Assert.All(engine.Balls, b =>
-        {
-            float dx = (b.X - engine.CenterX) / engine.RadiusX, dy = (b.Y - engine.CenterY) / engine.RadiusY;
-            Assert.True(dx * dx + dy * dy < 1f);
-        });
+        AssertInsideEllipse(engine);
     }
 
     [Fact]
@@ -80,11 +83,7 @@ public class EngineTests
 
         Assert.Equal((100f, 200f), (engine.CenterX, engine.CenterY));
         Assert.True(engine.RadiusY > engine.RadiusX);
-        Assert.All(engine.Balls, b =>
-        {
-            float dx = (b.X - engine.CenterX) / engine.RadiusX, dy = (b.Y - engine.CenterY) / engine.RadiusY;
-            Assert.True(dx * dx + dy * dy < 1f);
-        });
+        AssertInsideEllipse(engine);
     }
 
     [Fact]
