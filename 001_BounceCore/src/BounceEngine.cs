@@ -318,7 +318,12 @@ public sealed class BounceEngine
                 // Only a real *contact* collision respawns (approaching balls), and each
                 // participant has a refractory period after spawning.
                 if (spawn && !_jammed && a.SpawnLock <= 0f && c.SpawnLock <= 0f)
+                {
                     SpawnFromCollision(a, c, nx, ny);
+                    // An auto-restart has replaced every ball, so the old pair must not touch the new ones.
+                    if (i >= _balls.Count || _balls[i] != a)
+                        return;
+                }
             }
         }
     }
