@@ -33,9 +33,9 @@ namespace Bounce
             this.texture = texture;
             this.position = position;
             this.speed = speed;
-            // The sprite is drawn at scale 0.2 but the radius uses 0.1 of the half width; the cast
-            // drops the fraction, e.g. a width of 100 gives 5.
-            radius = (int)((texture.Width / 2) * 0.1f);
+            // The sprite is drawn at scale 0.2, so the radius is 0.2 of the half width; the cast
+            // drops the fraction, e.g. a width of 100 gives 10.
+            radius = (int)((texture.Width / 2) * 0.2f);
             // A seed from the clock's milliseconds means enemies made in the same millisecond
             // start in the same direction.
             Random rand = new Random(DateTime.Now.Millisecond);
