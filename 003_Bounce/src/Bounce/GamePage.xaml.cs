@@ -138,6 +138,9 @@ namespace Bounce
         {
             timer.Stop();
             acc.Stop();
+            // OnNavigatedTo makes a new sensor on each visit, so this one is released.
+            acc.CurrentValueChanged -= acc_CurrentValueChanged;
+            acc.Dispose();
             ResetGameplay();
             // Sharing mode is turned off only after the timer stops, so no Draw call runs while
             // Silverlight has the device back.
