@@ -320,7 +320,8 @@ public sealed class BounceEngine
                 if (spawn && !_jammed && a.SpawnLock <= 0f && c.SpawnLock <= 0f)
                 {
                     SpawnFromCollision(a, c, nx, ny);
-                    // An auto-restart has replaced every ball, so the old pair must not touch the new ones.
+                    // An auto-restart has replaced every ball, so the old pair must not touch the
+                    // new ones.
                     if (i >= _balls.Count || _balls[i] != a)
                         return;
                 }
