@@ -19,8 +19,8 @@ public partial class App : System.Windows.Application
             case RunMode.Preview:  ScreensaverWindow.CreatePreview(request.ParentHwnd).Show(); break;
             case RunMode.Settings: new SettingsWindow().Show(); break;
             // Anything that is neither preview nor settings opens a full window, so both
-            // Screensaver and Demo end up here.
-            default:               new ScreensaverWindow(request.Mode).Show(); break; // Screensaver, Demo
+            // Screensaver and Windowed end up here.
+            default:               new ScreensaverWindow(request.Mode).Show(); break; // Screensaver, Windowed
         }
     }
 }

@@ -8,7 +8,7 @@ using Bounce.Core;
 namespace Bounce.Screensaver;
 
 /// <summary>
-/// One bounce field. The same window serves all modes: fullscreen on screensaver/demo,
+/// One bounce field. The same window serves all modes: fullscreen on screensaver/windowed,
 /// embedded into the host's preview rect (via Win32 reparenting) in preview mode.
 /// </summary>
 public partial class ScreensaverWindow : Window
@@ -224,8 +224,8 @@ public partial class ScreensaverWindow : Window
 
     private void RefreshRestart()
     {
-        // The Restart button appears only in Demo with auto reset off, and only while the engine
-        // reports a jam.
+        // The Restart button appears only in windowed mode with auto reset off, and only while the
+        // engine reports a jam.
         if (IsPreview || IsScreensaver || _forceAutoReset || _settings.AutoReset)
         {
             RestartButton.Visibility = Visibility.Collapsed;
