@@ -128,29 +128,25 @@ public partial class ScreensaverWindow : Window
     private void AttachPreview()
     {
         if (_previewParent == 0) return;
-        EventHandler reparent = (_, _) =>
+        // EnsureHandle creates the HWND before Show finishes, so reparenting can happen right
+        // away.
+        var hwnd = new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
+        NativeMethods.SetParent(hwnd, _previewParent);
+        var style = NativeMethods.GetWindowLongPtr(hwnd, NativeMethods.GWL_STYLE);
+        // WS_CHILD makes the window a child of the preview box, and it is then sized to the
+        // parent's client area.
+        style = style | NativeMethods.WS_CHILD | NativeMethods.WS_VISIBLE;
+        NativeMethods.SetWindowLongPtr(hwnd, NativeMethods.GWL_STYLE, style);
+        if (NativeMethods.GetClientRect(_previewParent, out var rc))
         {
-            // EnsureHandle creates the HWND before Show finishes, so reparenting can happen right
-            // away.
-            var hwnd = new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
-            NativeMethods.SetParent(hwnd, _previewParent);
-            var style = NativeMethods.GetWindowLongPtr(hwnd, NativeMethods.GWL_STYLE);
-            // WS_CHILD makes the window a child of the preview box, and it is then sized to the
-            // parent's client area.
-            style = (nint)(style | NativeMethods.WS_CHILD | NativeMethods.WS_VISIBLE);
-            NativeMethods.SetWindowLongPtr(hwnd, NativeMethods.GWL_STYLE, style);
-            if (NativeMethods.GetClientRect(_previewParent, out var rc))
-            {
-                // A zero-sized parent rect is raised to 1x1.
-                int w = Math.Max(1, rc.Right - rc.Left);
-                int h = Math.Max(1, rc.Bottom - rc.Top);
-                NativeMethods.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, w, h,
-                    NativeMethods.SWP_NOZORDER | NativeMethods.SWP_NOACTIVATE);
-                Width = w;
-                Height = h;
-            }
-        };
-        reparent(this, EventArgs.Empty);
+            // A zero-sized parent rect is raised to 1x1.
+            int w = Math.Max(1, rc.Right - rc.Left);
+            int h = Math.Max(1, rc.Bottom - rc.Top);
+            NativeMethods.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, w, h,
+                NativeMethods.SWP_NOZORDER | NativeMethods.SWP_NOACTIVATE);
+            Width = w;
+            Height = h;
+        }
         // Closes the preview once the host window goes away; the host gives no other signal.
         _previewWatch = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(400) };
         _previewWatch.Tick += (_, _) =>
