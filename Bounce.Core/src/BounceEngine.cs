@@ -297,11 +297,10 @@ public sealed class BounceEngine
                 {
                     // Equal masses: subtracting the full approach speed along the normal swaps the
                     // normal velocity components, which is an elastic exchange.
-                    var impulse = approach;
-                    a.Vx -= impulse * nx;
-                    a.Vy -= impulse * ny;
-                    c.Vx += impulse * nx;
-                    c.Vy += impulse * ny;
+                    a.Vx -= approach * nx;
+                    a.Vy -= approach * ny;
+                    c.Vx += approach * nx;
+                    c.Vy += approach * ny;
                 }
 
                 // Balls are pushed apart 0.15 units beyond touching so that rounding errors do not
@@ -365,8 +364,7 @@ public sealed class BounceEngine
     private void ScatterThree(Ball a, Ball b, Ball c, float nx, float ny)
     {
         // The normal points from a to b, so a is sent along -n and b along +n.
-        var along = MathF.Atan2(-ny, -nx); // push a away from b
-        LaunchAlong(a, along);
+        LaunchAlong(a, MathF.Atan2(-ny, -nx)); // push a away from b
         LaunchAlong(b, MathF.Atan2(ny, nx));  // opposite of a
         LaunchAlong(c, MathF.Atan2(nx, -ny)); // perpendicular
     }
@@ -467,8 +465,7 @@ public sealed class BounceEngine
     private void PlaceFallbackBall()
     {
         var a = NextAngle();
-        var s = _launchSpeed;
-        _balls.Add(NewBall(_cx, _cy, MathF.Cos(a) * s, MathF.Sin(a) * s));
+        _balls.Add(NewBall(_cx, _cy, MathF.Cos(a) * _launchSpeed, MathF.Sin(a) * _launchSpeed));
     }
 
     private bool TryRandomInterior(out float x, out float y)

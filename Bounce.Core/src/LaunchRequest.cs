@@ -29,15 +29,9 @@ public readonly record struct LaunchRequest(RunMode Mode, IntPtr ParentHwnd)
             if (flag is "s" or "screensaver")
                 return new(RunMode.Screensaver, IntPtr.Zero);
             if (flag is "c" or "config" or "configure")
-            {
-                IntPtr parent = ReadHwnd(inlineValue, args, i);
-                return new(RunMode.Settings, parent);
-            }
+                return new(RunMode.Settings, ReadHwnd(inlineValue, args, i));
             if (flag is "p" or "preview")
-            {
-                IntPtr parent = ReadHwnd(inlineValue, args, i);
-                return new(RunMode.Preview, parent);
-            }
+                return new(RunMode.Preview, ReadHwnd(inlineValue, args, i));
             // "d" is treated the same as windowed mode.
             if (flag is "w" or "windowed" or "d")
                 return new(RunMode.Windowed, IntPtr.Zero);
@@ -81,7 +75,7 @@ public readonly record struct LaunchRequest(RunMode Mode, IntPtr ParentHwnd)
     {
         // /p:0x1234 form
         if (!string.IsNullOrWhiteSpace(inlineValue))
-            if (TryParseHwnd(inlineValue!, out IntPtr inlineHwnd)) return inlineHwnd;
+            if (TryParseHwnd(inlineValue, out IntPtr inlineHwnd)) return inlineHwnd;
 
         // /p 0x1234 form (Windows style separate argument)
         if (flagIndex + 1 < args.Count)
@@ -102,7 +96,7 @@ public readonly record struct LaunchRequest(RunMode Mode, IntPtr ParentHwnd)
             if (IntPtr.Size == 8 && long.TryParse(text.AsSpan(2), NumberStyles.HexNumber, null, out long hl))
             { hwnd = (IntPtr)hl; return true; }
             if (int.TryParse(text.AsSpan(2), NumberStyles.HexNumber, null, out int hi))
-            { hwnd = (IntPtr)hi; return true; }
+            { hwnd = hi; return true; }
             return false;
         }
 
