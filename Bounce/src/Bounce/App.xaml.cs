@@ -2,7 +2,7 @@ namespace Bounce;
 /// <summary>
 /// Provides application-specific behavior to supplement the default Application class.
 /// </summary>
-public partial class App : global::Microsoft.Maui.Controls.Application
+public partial class App : Application
 {
     public App()
     {
@@ -14,6 +14,6 @@ public partial class App : global::Microsoft.Maui.Controls.Application
     /// <summary>
     /// Each window opens over a new AppShell, so navigation state is not shared between windows.
     /// </summary>
-    protected override global::Microsoft.Maui.Controls.Window CreateWindow(global::Microsoft.Maui.IActivationState? activationState) => 
-        new Microsoft.Maui.Controls.Window(new AppShell()){Title = "Bounce"};
+    protected override Window CreateWindow(IActivationState? activationState) => 
+        new Window(new AppShell()){Title = "Bounce"};
 }
